@@ -8,6 +8,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Events;
+using Brilenor.Bridge;
 
 namespace Brilenor.UnityKit.OSX
 {
@@ -47,6 +48,8 @@ namespace Brilenor.UnityKit.OSX
         };
 
         delegate void UnityCallback(int type, string msg);
+        // The helper keeps the callback: the delegate must live as long as the process.
+        private static UnityCallback callbackFromMac;
         [DllImport("VelraRel", EntryPoint = "setUnityCallback")]
         static extern void setUnityCallback(UnityCallback OnCallbackFromMac);
         [DllImport("VelraRel", EntryPoint = "searchToys")]
@@ -264,7 +267,8 @@ namespace Brilenor.UnityKit.OSX
 #if UNITY_STANDALONE_OSX || UNITY_EDITOR_OSX
             if(Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.OSXPlayer)
             {
-                setUnityCallback(OnCallbackFromMac);
+                callbackFromMac = OnCallbackFromMac;
+                setUnityCallback(callbackFromMac);
             BrilenorSupportCommands.Add("Other", new List<BrilenorCommandType>() { BrilenorCommandType.VIBTATE, BrilenorCommandType.VIBTATE1, BrilenorCommandType.VIBTATE2, BrilenorCommandType.ROTATE, BrilenorCommandType.PUMP, BrilenorCommandType.THRUSTRING, BrilenorCommandType.FINGERING});
             }
 #endif

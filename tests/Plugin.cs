@@ -30,6 +30,9 @@ namespace Brilenor.Tests
         {
             EngineHost.Start(typeof(BrilenorOSX).Assembly);
             Tools = BrilenorOSXTools.Instance;
+            // A collection may come at any time: the helper's callback must outlive it.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             BootLines = TakeLines();
             BrilenorOSXTools.onOSXGetToysEvent.AddListener(toy => FoundToys.Add(toy.identifier));
         }

@@ -1304,11 +1304,6 @@ namespace Brilenor.UnityKit.OSX
             {
                 while (Time.realtimeSinceStartup < endTime)
                 {
-                    i++;
-                    if (i > valueList.Length - 1)
-                    {
-                        i = 0;
-                    }
                     startTime = Time.realtimeSinceStartup;
                     if (isSupportMultiply)
                     {
@@ -1399,6 +1394,11 @@ namespace Brilenor.UnityKit.OSX
                             }
                             OperatePatternCommand(PatternOperate.Add, toyId, COMMAND_DEPTH, value);
                         }
+                    }
+                    i++;
+                    if (i > valueList.Length - 1)
+                    {
+                        i = 0;
                     }
                     while (Time.realtimeSinceStartup - startTime < (float)timeMs / 1000)
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Brilenor.Bridge;
 using Brilenor.UnityKit.OSX;
 using UnityEngine;
 using Xunit;
@@ -58,6 +59,13 @@ namespace Brilenor.Tests
                 Thread.Sleep(10);
             } while (Time.realtimeSinceStartup < end);
         }
+
+        public static List<BrilenorCommand> Commands(params (BrilenorCommandType type, int value)[] commands)
+        {
+            return commands.Select(c => new BrilenorCommand { type = c.type, value = c.value }).ToList();
+        }
+
+        public static List<string> Ids(params string[] ids) => ids.ToList();
 
         public static void Connect(params string[] toyIds)
         {

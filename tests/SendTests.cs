@@ -10,19 +10,12 @@ namespace Brilenor.Tests
     {
         private readonly BrilenorOSXTools tools = Plugin.Tools;
 
-        private static List<BrilenorCommand> Commands(params (BrilenorCommandType type, int value)[] commands)
-        {
-            return commands.Select(c => new BrilenorCommand { type = c.type, value = c.value }).ToList();
-        }
-
-        private static List<string> Ids(params string[] ids) => ids.ToList();
-
         [Fact]
         public void SendFunctionsSendsWhatTheToySupportsThenStops()
         {
             Plugin.Connect("buzz1");
 
-            tools.SendFunctions(Ids("buzz1"), Commands((BrilenorCommandType.VIBTATE, 10), (BrilenorCommandType.ROTATE, 5)), 0.5f);
+            tools.SendFunctions(Plugin.Ids("buzz1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 10), (BrilenorCommandType.ROTATE, 5)), 0.5f);
             Assert.Equal(new[] { "101 0", "101 10" }, Plugin.Sent("buzz1"));
             Plugin.RunFor(0.7f);
             Assert.Equal(new[] { "101 0" }, Plugin.Sent("buzz1"));
@@ -33,13 +26,13 @@ namespace Brilenor.Tests
         {
             Plugin.Connect("buzz1");
 
-            tools.SendFunctions(Ids("buzz1"), Commands((BrilenorCommandType.VIBTATE, 7)), 0);
+            tools.SendFunctions(Plugin.Ids("buzz1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 7)), 0);
             Plugin.RunFor(0.3f);
             Assert.Equal(new[] { "101 0", "101 7" }, Plugin.Sent("buzz1"));
-            tools.StopAll(Ids("buzz1"));
+            tools.StopAll(Plugin.Ids("buzz1"));
             Assert.Equal(new[] { "101 0" }, Plugin.Sent("buzz1"));
 
-            tools.SendFunctions(Ids("buzz1"), Commands((BrilenorCommandType.VIBTATE, 9)), 1, 0.2f, 0.2f);
+            tools.SendFunctions(Plugin.Ids("buzz1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 9)), 1, 0.2f, 0.2f);
             Plugin.RunFor(1.2f);
             List<string> sent = Plugin.Sent("buzz1").Skip(1).ToList();
             Assert.True(sent.Count >= 5, string.Join(", ", sent));
@@ -54,9 +47,9 @@ namespace Brilenor.Tests
         public void VibrateGoesOutAsTheToysTypeSays()
         {
             Plugin.Connect("twin1", "twin2", "flexer1");
-            List<string> toys = Ids("twin1", "twin2", "flexer1");
+            List<string> toys = Plugin.Ids("twin1", "twin2", "flexer1");
 
-            tools.SendFunctions(toys, Commands((BrilenorCommandType.VIBTATE, 10)), 0);
+            tools.SendFunctions(toys, Plugin.Commands((BrilenorCommandType.VIBTATE, 10)), 0);
             List<string> sent = Plugin.TakeLines().ToList();
             Assert.Equal("sendMultiplyCommand twin1 Multi:10:10;", sent.Last(line => line.Contains("twin1")));
             Assert.Equal(new[] { "sendCommand twin2 113 10", "sendCommand twin2 114 10", "sendCommand twin2 101 10" },
@@ -64,7 +57,7 @@ namespace Brilenor.Tests
             Assert.DoesNotContain(sent, line => line.StartsWith("sendMultiplyCommand twin2"));
             Assert.Equal("sendCommand flexer1 402 10", sent.Last(line => line.Contains("flexer1")));
 
-            tools.SendFunctions(Ids("twin1"), Commands((BrilenorCommandType.VIBTATE1, 5), (BrilenorCommandType.VIBTATE2, 12)), 0);
+            tools.SendFunctions(Plugin.Ids("twin1"), Plugin.Commands((BrilenorCommandType.VIBTATE1, 5), (BrilenorCommandType.VIBTATE2, 12)), 0);
             Assert.Equal("Multi:5:12;", Plugin.Sent("twin1").Last());
             tools.StopAll(toys);
         }
@@ -74,7 +67,7 @@ namespace Brilenor.Tests
         {
             Plugin.Connect("buzz1");
 
-            tools.SendPreset(Ids("buzz1"), 3, 1);
+            tools.SendPreset(Plugin.Ids("buzz1"), 3, 1);
             Plugin.RunFor(1.6f);
 
             List<string> sent = Plugin.Sent("buzz1");
@@ -87,9 +80,9 @@ namespace Brilenor.Tests
         {
             Plugin.Connect("buzz1", "bloom1", "dive1");
 
-            tools.SendPattern(Ids("buzz1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE }, new List<int> { 5, 10, 15 }, 1, 100);
-            tools.SendPattern(Ids("bloom1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE, BrilenorCommandType.PUMP }, new List<int> { 5, 20 }, 1, 100);
-            tools.SendPattern(Ids("dive1"), new List<BrilenorCommandType> { BrilenorCommandType.DEPTH }, new List<int> { 5, 10, 20 }, 1, 100);
+            tools.SendPattern(Plugin.Ids("buzz1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE }, new List<int> { 5, 10, 15 }, 1, 100);
+            tools.SendPattern(Plugin.Ids("bloom1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE, BrilenorCommandType.PUMP }, new List<int> { 5, 20 }, 1, 100);
+            tools.SendPattern(Plugin.Ids("dive1"), new List<BrilenorCommandType> { BrilenorCommandType.DEPTH }, new List<int> { 5, 10, 20 }, 1, 100);
             Plugin.RunFor(1.5f);
 
             List<string> sent = Plugin.TakeLines().ToList();
@@ -103,11 +96,11 @@ namespace Brilenor.Tests
         public void StopAllEndsTheSendAndZeroesEveryMotor()
         {
             Plugin.Connect("trio1");
-            tools.SendFunctions(Ids("trio1"), Commands((BrilenorCommandType.VIBTATE, 10)), 0, 0.2f, 0.2f);
+            tools.SendFunctions(Plugin.Ids("trio1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 10)), 0, 0.2f, 0.2f);
             Plugin.RunFor(0.1f);
             Plugin.TakeLines();
 
-            tools.StopAll(Ids("trio1"));
+            tools.StopAll(Plugin.Ids("trio1"));
             List<string> sent = Plugin.Sent("trio1");
             Assert.Equal(new[] { "101 0", "113 0", "114 0", "115 0" }, sent.Distinct().OrderBy(line => line));
             Plugin.RunFor(0.5f);
@@ -121,13 +114,13 @@ namespace Brilenor.Tests
             BrilenorOSXTools.onOSXCommandEvent.AddListener((id, result, message) => results.Add((id, result, message)));
             Plugin.Connect("buzz1");
 
-            tools.SendFunctions(Ids("buzz1"), Commands((BrilenorCommandType.VIBTATE, 25)), 0);
+            tools.SendFunctions(Plugin.Ids("buzz1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 25)), 0);
             Plugin.RunFor(0.05f);
             Assert.Equal(("buzz1", 0, "VIBTATE"), results.Last());
-            tools.SendFunctions(Ids("buzz1"), Commands((BrilenorCommandType.VIBTATE, 10)), 0);
+            tools.SendFunctions(Plugin.Ids("buzz1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 10)), 0);
             Plugin.RunFor(0.05f);
             Assert.Equal(("buzz1", 1, "VIBTATE"), results.Last());
-            tools.SendFunctions(Ids("nobody"), Commands((BrilenorCommandType.VIBTATE, 10)), 0);
+            tools.SendFunctions(Plugin.Ids("nobody"), Plugin.Commands((BrilenorCommandType.VIBTATE, 10)), 0);
             Assert.Equal(("nobody", -1, "the toy is not connected."), results.Last());
             tools.SendFunctionWithoutValue("nobody", BrilenorCommandType.GET_BATTERY);
             Plugin.RunFor(0.05f);
@@ -135,7 +128,7 @@ namespace Brilenor.Tests
             Assert.Equal(-1, results.Last().Item2);
 
             results.Clear();
-            tools.SendPattern(Ids("buzz1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE }, new List<int> { 25 }, 0.3f, 100);
+            tools.SendPattern(Plugin.Ids("buzz1"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE }, new List<int> { 25 }, 0.3f, 100);
             Plugin.RunFor(0.3f);
             Assert.DoesNotContain(results, r => r.Item2 == 0);
             Plugin.RunFor(0.6f);

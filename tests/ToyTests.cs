@@ -69,12 +69,11 @@ namespace Brilenor.Tests
             var connects = new List<(string, int, string)>();
             BrilenorOSXTools.onOSXConnectEvent.AddListener((id, state, reason) => connects.Add((id, state, reason)));
             Plugin.Connect("xmachine1");
-            tools.SendFunctions(new List<string> { "xmachine1" },
-                new List<BrilenorCommand> { new BrilenorCommand { type = BrilenorCommandType.VIBTATE, value = 10 } }, 0, 0.1f, 0.1f);
+            tools.SendFunctions(Plugin.Ids("xmachine1"), Plugin.Commands((BrilenorCommandType.VIBTATE, 10)), 0, 0.1f, 0.1f);
             Plugin.RunFor(0.3f);
             Assert.Contains("404 10", Plugin.Sent("xmachine1"));
 
-            tools.DisConnectToys(new List<string> { "xmachine1" });
+            tools.DisConnectToys(Plugin.Ids("xmachine1"));
             Plugin.RunFor(0.05f);
             var (_, state, reason) = connects.Last();
             Assert.Equal(-1, state);

@@ -15,9 +15,7 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        public string name;
-
-        public GameObject(string name) { this.name = name; }
+        public GameObject(string name) { }
 
         public GameObject gameObject => this;
 

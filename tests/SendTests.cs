@@ -93,6 +93,18 @@ namespace Brilenor.Tests
         }
 
         [Fact]
+        public void PatternOnTwoMotorsSendsAtTheSlowerPace()
+        {
+            Plugin.Connect("twin2");
+
+            tools.SendPattern(Plugin.Ids("twin2"), new List<BrilenorCommandType> { BrilenorCommandType.VIBTATE }, new List<int> { 5, 6, 7, 8, 9, 10, 11, 12, 13, 14 }, 1, 100);
+            Plugin.RunFor(1.5f);
+
+            // One pop each 0.21 s, not each 0.11 s.
+            Assert.InRange(Plugin.Sent("twin2").Count(line => line.StartsWith("101 ") && line != "101 0"), 3, 5);
+        }
+
+        [Fact]
         public void StopAllEndsTheSendAndZeroesEveryMotor()
         {
             Plugin.Connect("trio1");

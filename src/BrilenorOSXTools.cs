@@ -904,7 +904,7 @@ namespace Brilenor.UnityKit.OSX
                         listSendCommand.Add(toyId, new List<string>());
 
                     }
-                    list = BrilenorSupportCommands.ContainsKey(type.ToLower()) ? BrilenorSupportCommands[type.ToLower()] : new List<BrilenorCommandType>();
+                    list = GetSupportCommandsByType(type) ?? new List<BrilenorCommandType>();
                     if (myCoroutine.ContainsKey(toyId))
                     {
                         myCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec));

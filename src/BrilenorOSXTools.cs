@@ -209,7 +209,7 @@ namespace Brilenor.UnityKit.OSX
         private const int COMMAND_FLEXER_FINGER = 403;
         private const int COMMAND_THRUST = 404;
         private const int COMMAND_SOLACE = 405;
-        private const int COMMADN_ALL = 406;
+        private const int COMMAND_ALL = 406;
         //get or set data reporting
         private const int COMMAND_CHECKDR = 500;
         private const int COMMAND_SETDR = 501;
@@ -223,13 +223,13 @@ namespace Brilenor.UnityKit.OSX
 
         private static Dictionary<string, string> wordToType = new Dictionary<string, string>();
         private static Dictionary<string, Coroutine> myCoroutine = new Dictionary<string, Coroutine>();
-        private static Dictionary<string, Coroutine> patternCououtine = new Dictionary<string, Coroutine>();
+        private static Dictionary<string, Coroutine> patternCoroutine = new Dictionary<string, Coroutine>();
 
         public class OnGetToyDataReportingEnabled : UnityEvent<string> { }
 
         public class OnToyDataReportingEvent : UnityEvent<string, BrilenorDataReportingEventType, int, int> { }
 
-        private static Dictionary<string, OnToyDataReportingEvent> dataRepoting = new Dictionary<string, OnToyDataReportingEvent>();
+        private static Dictionary<string, OnToyDataReportingEvent> dataReporting = new Dictionary<string, OnToyDataReportingEvent>();
 
         /// <summary>
         /// Unity Awake 
@@ -717,9 +717,9 @@ namespace Brilenor.UnityKit.OSX
                     {
                         StopCoroutine(myCoroutine[id]);
                     }
-                    if (patternCououtine.ContainsKey(id) && patternCououtine[id] != null)
+                    if (patternCoroutine.ContainsKey(id) && patternCoroutine[id] != null)
                     {
-                        StopCoroutine(patternCououtine[id]);
+                        StopCoroutine(patternCoroutine[id]);
                     }
                     Stop(id);
                 }
@@ -729,9 +729,9 @@ namespace Brilenor.UnityKit.OSX
                     {
                         StopCoroutine(myCoroutine[id]);
                     }
-                    if (patternCououtine.ContainsKey(id) && patternCououtine[id] != null)
+                    if (patternCoroutine.ContainsKey(id) && patternCoroutine[id] != null)
                     {
-                        StopCoroutine(patternCououtine[id]);
+                        StopCoroutine(patternCoroutine[id]);
                     }
                 }
             }
@@ -845,14 +845,14 @@ namespace Brilenor.UnityKit.OSX
                     {
                         myCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec)));
                     }
-                    if (patternCououtine.ContainsKey(toyId))
+                    if (patternCoroutine.ContainsKey(toyId))
                     {
-                        patternCououtine[toyId] = StartCoroutine(PatternIEnumarator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2)));
+                        patternCoroutine[toyId] = StartCoroutine(PatternIEnumerator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2)));
 
                     }
                     else
                     {
-                        patternCououtine.Add(toyId, StartCoroutine(PatternIEnumarator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2))));
+                        patternCoroutine.Add(toyId, StartCoroutine(PatternIEnumerator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2))));
                     }
                 }
             }
@@ -914,21 +914,21 @@ namespace Brilenor.UnityKit.OSX
                     {
                         myCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec)));
                     }
-                    if (patternCououtine.ContainsKey(toyId))
+                    if (patternCoroutine.ContainsKey(toyId))
                     {
-                        patternCououtine[toyId] = StartCoroutine(PatternIEnumarator(toyId, list.Contains(BrilenorCommandType.VIBTATE1) && list.Contains(BrilenorCommandType.VIBTATE2)));
+                        patternCoroutine[toyId] = StartCoroutine(PatternIEnumerator(toyId, list.Contains(BrilenorCommandType.VIBTATE1) && list.Contains(BrilenorCommandType.VIBTATE2)));
 
                     }
                     else
                     {
-                        patternCououtine.Add(toyId, StartCoroutine(PatternIEnumarator(toyId,list.Contains(BrilenorCommandType.VIBTATE1) && list.Contains(BrilenorCommandType.VIBTATE2))));
+                        patternCoroutine.Add(toyId, StartCoroutine(PatternIEnumerator(toyId,list.Contains(BrilenorCommandType.VIBTATE1) && list.Contains(BrilenorCommandType.VIBTATE2))));
                     }
                 }
             }
 
         }
 
-        IEnumerator PatternIEnumarator(string toyId,bool isDoubleVibrate)
+        IEnumerator PatternIEnumerator(string toyId,bool isDoubleVibrate)
         {
             float startTime = Time.realtimeSinceStartup;
             float time = isDoubleVibrate ? 0.21f : 0.11f;
@@ -1406,9 +1406,9 @@ namespace Brilenor.UnityKit.OSX
                     }
                 }  
             }
-            if (patternCououtine.ContainsKey(toyId) && patternCououtine[toyId] != null)
+            if (patternCoroutine.ContainsKey(toyId) && patternCoroutine[toyId] != null)
             {
-                StopCoroutine(patternCououtine[toyId]);
+                StopCoroutine(patternCoroutine[toyId]);
             }
             OperatePatternCommand(PatternOperate.End, toyId);
             yield return new WaitForSeconds(0.4f);
@@ -1557,23 +1557,23 @@ namespace Brilenor.UnityKit.OSX
                 string toyId = callbackArr[0];
                 int mode = Convert.ToInt16(callbackArr[1]);
                 int time = Convert.ToInt16(callbackArr[2]);
-                if (dataRepoting.ContainsKey(toyId))
+                if (dataReporting.ContainsKey(toyId))
                 {
                     if (mode == 4)
                     {
                         int times = Convert.ToInt16(callbackArr[3].Substring(0, 1));
                         int shakeResult = Convert.ToInt16(callbackArr[3].Substring(1, 1));
                         times = times * 5;
-                        dataRepoting[toyId].Invoke(toyId, (BrilenorDataReportingEventType)mode, time, times);
+                        dataReporting[toyId].Invoke(toyId, (BrilenorDataReportingEventType)mode, time, times);
                         if (shakeResult == 1)
                         {
-                            dataRepoting[toyId].Invoke(toyId, BrilenorDataReportingEventType.SHAKE_TIMES, time, 1);
+                            dataReporting[toyId].Invoke(toyId, BrilenorDataReportingEventType.SHAKE_TIMES, time, 1);
                         }
                     }
                     else
                     {
                         int value = Convert.ToInt16(callbackArr[3]);
-                        dataRepoting[toyId].Invoke(toyId, (BrilenorDataReportingEventType)mode, time, value);
+                        dataReporting[toyId].Invoke(toyId, (BrilenorDataReportingEventType)mode, time, value);
                     }
                 }
             }
@@ -1760,21 +1760,21 @@ namespace Brilenor.UnityKit.OSX
         }
         public void AddDataReportingListener(string id, UnityAction<string, BrilenorDataReportingEventType, int, int> action)
         {
-            if (dataRepoting.ContainsKey(id))
+            if (dataReporting.ContainsKey(id))
             {
-                dataRepoting[id].AddListener(action);
+                dataReporting[id].AddListener(action);
             }
             else
             {
-                dataRepoting.Add(id, new OnToyDataReportingEvent());
-                dataRepoting[id].AddListener(action);
+                dataReporting.Add(id, new OnToyDataReportingEvent());
+                dataReporting[id].AddListener(action);
             }
         }
         public void RemoveDataReportingListener(string id, UnityAction<string, BrilenorDataReportingEventType, int, int> action)
         {
-            if(id != null && dataRepoting.ContainsKey(id))
+            if(id != null && dataReporting.ContainsKey(id))
             {
-                dataRepoting[id].RemoveListener(action);
+                dataReporting[id].RemoveListener(action);
             }
         }
         public void SetDataReportingMode(string toyId,bool open)

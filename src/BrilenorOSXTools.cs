@@ -222,7 +222,7 @@ namespace Brilenor.UnityKit.OSX
         private static Dictionary<string, List<BrilenorCommandType>> BrilenorSupportCommands = new Dictionary<string, List<BrilenorCommandType>>();
 
         private static Dictionary<string, string> wordToType = new Dictionary<string, string>();
-        private static Dictionary<string, Coroutine> myCoroutine = new Dictionary<string, Coroutine>();
+        private static Dictionary<string, Coroutine> sendCoroutine = new Dictionary<string, Coroutine>();
         private static Dictionary<string, Coroutine> patternCoroutine = new Dictionary<string, Coroutine>();
 
         public class OnGetToyDataReportingEnabled : UnityEvent<string> { }
@@ -292,72 +292,72 @@ namespace Brilenor.UnityKit.OSX
             string jsonText = getSupportText();
             if (jsonText != "")
             {
-                SupportClasses myClass = BrilenorJsonUtils.ToObject<SupportClasses>(jsonText);
-                List<MyClass> arr = BrilenorJsonUtils.ToObject<List<MyClass>>(myClass.info);
-                for (int i = 0; i < arr.Count; i++)
+                SupportClasses config = BrilenorJsonUtils.ToObject<SupportClasses>(jsonText);
+                List<ToySupport> toySupports = BrilenorJsonUtils.ToObject<List<ToySupport>>(config.info);
+                for (int i = 0; i < toySupports.Count; i++)
                 {
-                    MyClass temp = arr[i];
+                    ToySupport toySupport = toySupports[i];
                     List<BrilenorCommandType> commands = new List<BrilenorCommandType>();
-                    if (temp.func.f)
+                    if (toySupport.func.f)
                     {
                         commands.Add(BrilenorCommandType.FINGERING);
                     }
-                    if (temp.func.v)
+                    if (toySupport.func.v)
                     {
                         commands.Add(BrilenorCommandType.VIBTATE);
                     }
-                    if (temp.func.p)
+                    if (toySupport.func.p)
                     {
                         commands.Add(BrilenorCommandType.PUMP);
                     }
-                    if (temp.func.v1)
+                    if (toySupport.func.v1)
                     {
                         commands.Add(BrilenorCommandType.VIBTATE1);
                     }
-                    if (temp.func.v2)
+                    if (toySupport.func.v2)
                     {
                         commands.Add(BrilenorCommandType.VIBTATE2);
                     }
-                    if (temp.func.v3)
+                    if (toySupport.func.v3)
                     {
                         commands.Add(BrilenorCommandType.VIBTATE3);
                     }
-                    if (temp.func.r)
+                    if (toySupport.func.r)
                     {
                         commands.Add(BrilenorCommandType.ROTATE);
                     }
-                    if (temp.func.t)
+                    if (toySupport.func.t)
                     {
                         commands.Add(BrilenorCommandType.THRUSTRING);
                     }
-                    if (temp.func.d)
+                    if (toySupport.func.d)
                     {
                         commands.Add(BrilenorCommandType.DEPTH);
                     }
-                    if (!BrilenorSupportCommands.ContainsKey(temp.type.ToLower()))
+                    if (!BrilenorSupportCommands.ContainsKey(toySupport.type.ToLower()))
                     {
-                        BrilenorSupportCommands.Add(temp.type.ToLower(), commands);
+                        BrilenorSupportCommands.Add(toySupport.type.ToLower(), commands);
                     }
-                    foreach (string item in temp.symbol)
+                    foreach (string item in toySupport.symbol)
                     {
                         if (!BrilenorSupportCommands.ContainsKey(item.ToLower()))
                         {
                             BrilenorSupportCommands.Add(item.ToLower(), commands);
-                            wordToType.Add(item.ToLower(), temp.type.ToLower());
+                            wordToType.Add(item.ToLower(), toySupport.type.ToLower());
                         }
                     }
-                    if (temp.supportMultiply != null && temp.supportMultiply.Count > 0)
+                    if (toySupport.supportMultiply != null && toySupport.supportMultiply.Count > 0)
                     {
-                        if (!supportMultiplyDic.ContainsKey(temp.type.ToLower()))
+                        if (!supportMultiplyDic.ContainsKey(toySupport.type.ToLower()))
                         {
-                            supportMultiplyDic.Add(temp.type.ToLower(), temp.supportMultiply[0]);
+                            supportMultiplyDic.Add(toySupport.type.ToLower(), toySupport.supportMultiply[0]);
                         }
                     }
-                    if (temp.motors != null && temp.motors.Count > 0)
+                    if (toySupport.motors != null && toySupport.motors.Count > 0)
                     {
                         SupportMotors support = new SupportMotors();
                         support.motorsCommand = new List<BrilenorCommandType>();
-                        foreach (List<string> li in temp.motors)
+                        foreach (List<string> li in toySupport.motors)
                         {
                             if (li.Count > 0)
                             {
@@ -400,9 +400,9 @@ namespace Brilenor.UnityKit.OSX
                                 }
                             }
                         }
-                        if (!supportMotorsDic.ContainsKey(temp.type.ToLower()))
+                        if (!supportMotorsDic.ContainsKey(toySupport.type.ToLower()))
                         {
-                            supportMotorsDic.Add(temp.type.ToLower(), support);
+                            supportMotorsDic.Add(toySupport.type.ToLower(), support);
                         }
 
                     }
@@ -424,7 +424,7 @@ namespace Brilenor.UnityKit.OSX
             public string info { get; set; }
 
         }
-        private class MyClass
+        private class ToySupport
         {
             public List<string> symbol { get; set; }
             public string type { get; set; }
@@ -713,9 +713,9 @@ namespace Brilenor.UnityKit.OSX
                 if (IsConnected(id))
                 {
                     //stop existing method
-                    if (myCoroutine.ContainsKey(id) && myCoroutine[id] != null)
+                    if (sendCoroutine.ContainsKey(id) && sendCoroutine[id] != null)
                     {
-                        StopCoroutine(myCoroutine[id]);
+                        StopCoroutine(sendCoroutine[id]);
                     }
                     if (patternCoroutine.ContainsKey(id) && patternCoroutine[id] != null)
                     {
@@ -725,9 +725,9 @@ namespace Brilenor.UnityKit.OSX
                 }
                 else
                 {
-                    if (myCoroutine.ContainsKey(id) && myCoroutine[id] != null)
+                    if (sendCoroutine.ContainsKey(id) && sendCoroutine[id] != null)
                     {
-                        StopCoroutine(myCoroutine[id]);
+                        StopCoroutine(sendCoroutine[id]);
                     }
                     if (patternCoroutine.ContainsKey(id) && patternCoroutine[id] != null)
                     {
@@ -792,13 +792,13 @@ namespace Brilenor.UnityKit.OSX
                             }
                         }
                     }
-                    if (myCoroutine.ContainsKey(toyId))
+                    if (sendCoroutine.ContainsKey(toyId))
                     {
-                        myCoroutine[toyId] = StartCoroutine(SendFunctionsIEnumerator(toyId, temp, timeSec, loopRunningSec, loopPauseSec));
+                        sendCoroutine[toyId] = StartCoroutine(SendFunctionsIEnumerator(toyId, temp, timeSec, loopRunningSec, loopPauseSec));
                     }
                     else
                     {
-                        myCoroutine.Add(toyId, StartCoroutine(SendFunctionsIEnumerator(toyId, temp, timeSec, loopRunningSec, loopPauseSec)));
+                        sendCoroutine.Add(toyId, StartCoroutine(SendFunctionsIEnumerator(toyId, temp, timeSec, loopRunningSec, loopPauseSec)));
                     }
                 }
                 else
@@ -834,25 +834,25 @@ namespace Brilenor.UnityKit.OSX
                         listSendCommand.Add(toyId, new List<string>());
 
                     }
-                    List<BrilenorCommandType> getList = new List<BrilenorCommandType>();
-                    bool isSingle = BrilenorSupportCommands.TryGetValue(type.ToLower(), out getList) ;
-                    if (myCoroutine.ContainsKey(toyId))
+                    List<BrilenorCommandType> supportedCommands = new List<BrilenorCommandType>();
+                    bool isKnownType = BrilenorSupportCommands.TryGetValue(type.ToLower(), out supportedCommands) ;
+                    if (sendCoroutine.ContainsKey(toyId))
                     {
-                        myCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec));
+                        sendCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec));
 
                     }
                     else
                     {
-                        myCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec)));
+                        sendCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec)));
                     }
                     if (patternCoroutine.ContainsKey(toyId))
                     {
-                        patternCoroutine[toyId] = StartCoroutine(PatternIEnumerator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2)));
+                        patternCoroutine[toyId] = StartCoroutine(PatternIEnumerator(toyId, isKnownType && supportedCommands.Contains(BrilenorCommandType.VIBTATE1) && supportedCommands.Contains(BrilenorCommandType.VIBTATE2)));
 
                     }
                     else
                     {
-                        patternCoroutine.Add(toyId, StartCoroutine(PatternIEnumerator(toyId, isSingle && getList.Contains(BrilenorCommandType.VIBTATE1) && getList.Contains(BrilenorCommandType.VIBTATE2))));
+                        patternCoroutine.Add(toyId, StartCoroutine(PatternIEnumerator(toyId, isKnownType && supportedCommands.Contains(BrilenorCommandType.VIBTATE1) && supportedCommands.Contains(BrilenorCommandType.VIBTATE2))));
                     }
                 }
             }
@@ -905,14 +905,14 @@ namespace Brilenor.UnityKit.OSX
 
                     }
                     list = GetSupportCommandsByType(type) ?? new List<BrilenorCommandType>();
-                    if (myCoroutine.ContainsKey(toyId))
+                    if (sendCoroutine.ContainsKey(toyId))
                     {
-                        myCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec));
+                        sendCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec));
 
                     }
                     else
                     {
-                        myCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec)));
+                        sendCoroutine.Add(toyId, StartCoroutine(SendPatternIEnumerator(toyId, temp, strengthValues.ToArray(),  intervalsMs, timeSec)));
                     }
                     if (patternCoroutine.ContainsKey(toyId))
                     {

@@ -118,8 +118,7 @@ namespace Brilenor.UnityKit.OSX
 
         private IEnumerator Callback(int type, string msg)
         {
-            CallbackType enumType = (CallbackType)type;
-            switch (enumType)
+            switch ((CallbackType)type)
             {
                 case CallbackType.iToyConnectSuccessNotification:
                     kToyConnectSuccessNotification(msg);
@@ -580,7 +579,7 @@ namespace Brilenor.UnityKit.OSX
                     sendCommandWithToyId(toyId, commandType, value);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Debug.LogWarning("send failed");
             }
@@ -589,7 +588,6 @@ namespace Brilenor.UnityKit.OSX
         } 
         private void SendFunctionEnd(string toyId, BrilenorCommand command)
         {
-            BrilenorOSXToy toy = allToys.Find(t => t.identifier == toyId);
             if(command.type == BrilenorCommandType.VIBTATE)
             {
                 sendCommand(toyId, COMMAND_VIBRATE, command.value);
@@ -814,7 +812,7 @@ namespace Brilenor.UnityKit.OSX
             {
                 if (IsConnected(toyId))
                 {
-                    List<BrilenorCommandType> typeList = new List<BrilenorCommandType>();
+                    List<BrilenorCommandType> typeList;
                     string type = getType(toyId);
                     if (BrilenorSupportCommands.ContainsKey(type.ToLower()))
                     {
@@ -834,8 +832,7 @@ namespace Brilenor.UnityKit.OSX
                         listSendCommand.Add(toyId, new List<string>());
 
                     }
-                    List<BrilenorCommandType> supportedCommands = new List<BrilenorCommandType>();
-                    bool isKnownType = BrilenorSupportCommands.TryGetValue(type.ToLower(), out supportedCommands) ;
+                    bool isKnownType = BrilenorSupportCommands.TryGetValue(type.ToLower(), out List<BrilenorCommandType> supportedCommands);
                     if (sendCoroutine.ContainsKey(toyId))
                     {
                         sendCoroutine[toyId] = StartCoroutine(SendPatternIEnumerator(toyId, typeList, valueList[mode - 1], 500, timeSec));
@@ -1294,7 +1291,7 @@ namespace Brilenor.UnityKit.OSX
                     {
                         i = 0;
                     }
-                    while (Time.realtimeSinceStartup - startTime < (float)timeMs / 1000 && Time.realtimeSinceStartup < endTime)
+                    while (Time.realtimeSinceStartup - startTime < timeMs / 1000 && Time.realtimeSinceStartup < endTime)
                     {
                         yield return null;
                     }
@@ -1400,7 +1397,7 @@ namespace Brilenor.UnityKit.OSX
                     {
                         i = 0;
                     }
-                    while (Time.realtimeSinceStartup - startTime < (float)timeMs / 1000)
+                    while (Time.realtimeSinceStartup - startTime < timeMs / 1000)
                     {
                         yield return null;
                     }
@@ -1459,7 +1456,7 @@ namespace Brilenor.UnityKit.OSX
                                 listSendCommand[toyId].RemoveAt(0);
                                 sendCommand(toyId, commandTypeTmp, valueTmp);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
 
                             }
@@ -1481,7 +1478,6 @@ namespace Brilenor.UnityKit.OSX
         private List<int> getPumpValue(int[] values, float sec, float ms)
         {
             List<int> result = new List<int>();
-            int length = values.Length;
             int groupCount = (int)Mathf.Ceil(sec / 6f);
             if (sec == 0)
             {
@@ -1697,7 +1693,6 @@ namespace Brilenor.UnityKit.OSX
 
         private void kToySendCommandErrorNotification(string notifyMsg)
         {
-            string reason = notifyMsg;
             if (onOSXCommandEvent != null)
             {
                 if (isOperate && !operateLog.Contains(notifyMsg))
@@ -1706,7 +1701,7 @@ namespace Brilenor.UnityKit.OSX
                 }
                 else if(!isOperate)
                 {
-                    onOSXCommandEvent.Invoke("", -1, reason);
+                    onOSXCommandEvent.Invoke("", -1, notifyMsg);
                 }
             }
         }
@@ -1733,7 +1728,7 @@ namespace Brilenor.UnityKit.OSX
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -1752,7 +1747,7 @@ namespace Brilenor.UnityKit.OSX
                     if (map.ContainsKey(t))
                         onOSXCommandEvent.Invoke(toyId, 1, map[t].ToString());
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -1837,8 +1832,7 @@ namespace Brilenor.UnityKit.OSX
             if (type != "Other")
             {
                 SupportMultiply support;
-                bool isContainsKey = supportMultiplyDic.TryGetValue(type.ToLower(), out support);
-                if (isContainsKey)
+                if (supportMultiplyDic.TryGetValue(type.ToLower(), out support))
                 {
                     if (support.minv <= Convert.ToInt32(toy.version) && support.maxv >= Convert.ToInt32(toy.version))
                     {
@@ -1857,10 +1851,8 @@ namespace Brilenor.UnityKit.OSX
                 SupportMotors motors = GetMultiplyCommandsRank(type);
                 if (motors != null)
                 {
-                    int[] rank = new int[motors.motorsCommand.Count];
                     SupportMultiply support;
-                    bool isContainsKey = supportMultiplyDic.TryGetValue(type.ToLower(), out support);
-                    if (isContainsKey)
+                    if (supportMultiplyDic.TryGetValue(type.ToLower(), out support))
                     {
                         BrilenorCommand single = commands.Find(t => t.type == BrilenorCommandType.VIBTATE);
                         if(single != null)
